@@ -4,6 +4,8 @@ using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
 
+using Microsoft.EntityFrameworkCore;
+
 using NORSATIX.Isor.CreditAnalysis.DAL;
 using NORSATIX.Isor.Common.Services;
 

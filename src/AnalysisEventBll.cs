@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Microsoft.EntityFrameworkCore;
+
 using cz.belletix.db;
 using cz.belletix.ISRCorporateBase;
 
 using NORSATIX.Isor.CreditAnalysis.DAL;
 using NORSATIX.Isor.CreditAnalysis.Common;
+using NORSATIX.Isor.Common.Services;
 
 using NORSATIX.Isor.Dotazniky.DAL;
 using NORSATIX.Isor.Dotazniky.Bll;
@@ -329,7 +332,7 @@ namespace NORSATIX.Isor.CreditAnalysis.Bll
                 else if (folder.AnalysisProcess == "STANDART" || folder.AnalysisProcess == "EXTENDED")
                 {
                     //Short term cashflow
-                    var shortTermCashFlow = AnalysisBll.GetShortTermCashFlowByDocumentId(documentId);
+                    var shortTermCashFlow = AnalysisBll.GetShortTermCashFlowByDocumentId(context, documentId);
                     if (shortTermCashFlow == null)
                     {
                         shortTermCashFlow = new ShortTermCashFlow();
