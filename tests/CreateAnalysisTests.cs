@@ -20,13 +20,19 @@ namespace NORSATIX.Isor.CreditAnalysis.Tests
             }
         }
 
-        [Fact]
-        public void Simple_CreatesTheSectionsFromTheCreditToolAndRefreshesThem()
+        /// <summary>A folder of that process, its analysis document and its related folder's active credit-tool document.</summary>
+        private static (long ctDocument, long folder, long document) NewFolder(string process)
         {
             long ctFolder = Db.NewFolder(null);
             long ctDocument = Db.NewDocument(ctFolder, "CREDITTOOL");
-            long folder = Db.NewFolder("SIMPLE", ctFolder);
-            long document = Db.NewDocument(folder);
+            long folder = Db.NewFolder(process, ctFolder);
+            return (ctDocument, folder, Db.NewDocument(folder));
+        }
+
+        [Fact]
+        public void Simple_CreatesTheSectionsFromTheCreditToolAndRefreshesThem()
+        {
+            var (ctDocument, folder, document) = NewFolder("SIMPLE");
             Db.Exec("INSERT INTO basicinfo (iddocument, isgcc, gcc) VALUES (@p0, true, 77)", ctDocument);
             Db.CtAnswer(ctDocument, "CTSegmentationAnalyze", "CTLimitGCC", "1500");
             Db.CtAnswer(ctDocument, "CTSegmentationAnalyze", "CTGCCPerson", "Ano");
@@ -74,10 +80,7 @@ namespace NORSATIX.Isor.CreditAnalysis.Tests
         [Fact]
         public void Standart_CreatesTheCashFlowAndSetsUpTheQuestionnairesFromTheCreditTool()
         {
-            long ctFolder = Db.NewFolder(null);
-            long ctDocument = Db.NewDocument(ctFolder, "CREDITTOOL");
-            long folder = Db.NewFolder("STANDART", ctFolder);
-            long document = Db.NewDocument(folder);
+            var (ctDocument, folder, document) = NewFolder("STANDART");
             Db.Exec("INSERT INTO zadzakvyr (iddocument, zakazovavyroba) VALUES (@p0, 'Y')", ctDocument);
             Db.CtAnswer(ctDocument, "CTManagment", "CTManagementTime", "Good", "weekly reports", 2);
             Db.CtAnswer(ctDocument, "CTManagment", "CTManagementPovest", "Bad", irrelevant: true);

@@ -6,21 +6,11 @@ using NORSATIX.Isor.CreditAnalysis.DAL;
 namespace NORSATIX.Isor.CreditTool.DAL
 {
     /// <summary>The credit tool's own facts about a document and a partner.</summary>
-    public class CreditToolEntities : DbContext
+    public class CreditToolEntities : IsorContext
     {
         public DbSet<BasicInfo> BasicInfos { get; set; }
         public DbSet<ZadZakVyr> ZadZakVyrs { get; set; }
         public DbSet<UcetniData> UcetniDatas { get; set; }
-
-        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
-        {
-            Dal.Configure(optionsBuilder);
-        }
-
-        protected override void OnModelCreating(ModelBuilder modelBuilder)
-        {
-            Dal.NameInLowerCase(modelBuilder);
-        }
     }
 
     /// <summary>Whether the credit-tool document's client is in a group of connected clients, and which.</summary>

@@ -4,7 +4,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace NORSATIX.Isor.CreditAnalysis.DAL
 {
-    public class CaEntities : DbContext
+    public class CaEntities : IsorContext
     {
         public DbSet<Header> Headers { get; set; }
         public DbSet<Characteristic> Characteristics { get; set; }
@@ -13,16 +13,6 @@ namespace NORSATIX.Isor.CreditAnalysis.DAL
         public DbSet<Summary> Summaries { get; set; }
         public DbSet<ShortTermCashFlow> ShortTermCashFlows { get; set; }
         public DbSet<LongTermCashFlow> LongTermCashFlows { get; set; }
-
-        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
-        {
-            Dal.Configure(optionsBuilder);
-        }
-
-        protected override void OnModelCreating(ModelBuilder modelBuilder)
-        {
-            Dal.NameInLowerCase(modelBuilder);
-        }
 
         /// <summary>
         /// Opens the context's connection when it is not open yet, so that a context that cannot reach

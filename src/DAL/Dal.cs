@@ -18,17 +18,20 @@ namespace NORSATIX.Isor.CreditAnalysis.DAL
         {
             return new CaEntities();
         }
+    }
 
-        /// <summary>
-        /// Shared by the modules' contexts: PostgreSQL on the one setting, and tables and columns named
-        /// as their classes and properties in lower case, as the schemas write them.
-        /// </summary>
-        internal static void Configure(DbContextOptionsBuilder optionsBuilder)
+    /// <summary>
+    /// The base of the modules' contexts: PostgreSQL on the one setting, and tables and columns named as
+    /// their classes and properties in lower case, as the schemas write them.
+    /// </summary>
+    public abstract class IsorContext : DbContext
+    {
+        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
-            optionsBuilder.UseNpgsql(ConnectionString);
+            optionsBuilder.UseNpgsql(Dal.ConnectionString);
         }
 
-        internal static void NameInLowerCase(ModelBuilder modelBuilder)
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             foreach (var entityType in modelBuilder.Model.GetEntityTypes())
             {

@@ -7,23 +7,13 @@ using NORSATIX.Isor.CreditAnalysis.DAL;
 namespace NORSATIX.Isor.Dotazniky.DAL
 {
     /// <summary>The questionnaires: templates per questionnaire type, and each document's questionnaires.</summary>
-    public class DotaznikyEntities : DbContext
+    public class DotaznikyEntities : IsorContext
     {
         public DbSet<Templatequestion> Templatequestions { get; set; }
         public DbSet<Templateanswer> Templateanswers { get; set; }
         public DbSet<Questionnaire> Questionnaires { get; set; }
         public DbSet<Question> Questions { get; set; }
         public DbSet<Answer> Answers { get; set; }
-
-        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
-        {
-            Dal.Configure(optionsBuilder);
-        }
-
-        protected override void OnModelCreating(ModelBuilder modelBuilder)
-        {
-            Dal.NameInLowerCase(modelBuilder);
-        }
 
         public void DeleteObject(object entity)
         {
