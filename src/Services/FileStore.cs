@@ -26,16 +26,23 @@ namespace NORSATIX.Isor.Common.Services
         public static bool GetFileHeader(int fileId, out string fileName, out int fileSize, out string contentType, out string attributes)
         {
             byte[] content;
-            string extension;
             attributes = null;
-            return GetFile(fileId, out fileName, out fileSize, out contentType, out content, out extension);
+            return Read(fileId, false, out fileName, out fileSize, out contentType, out content);
         }
 
         /// <summary>False when there is no such file; the extension is the stored name's, with its dot.</summary>
         public static bool GetFile(int fileId, out string fileName, out int fileLength, out string contentType, out byte[] content, out string extension)
         {
+            bool found = Read(fileId, true, out fileName, out fileLength, out contentType, out content);
+            extension = Path.GetExtension(fileName);
+            return found;
+        }
+
+        /// <summary>Reads the file's row, and its content only when asked: a header read needs none.</summary>
+        private static bool Read(int fileId, bool withContent, out string fileName, out int fileLength, out string contentType, out byte[] content)
+        {
             using (var connection = new NpgsqlConnection(Dal.ConnectionString))
-            using (var command = new NpgsqlCommand("SELECT name, size, contenttype, content FROM storedfile WHERE idfile = @id", connection))
+            using (var command = new NpgsqlCommand("SELECT name, size, contenttype" + (withContent ? ", content" : "") + " FROM storedfile WHERE idfile = @id", connection))
             {
                 connection.Open();
                 command.Parameters.AddWithValue("id", fileId);
@@ -45,8 +52,7 @@ namespace NORSATIX.Isor.Common.Services
                     fileName = found ? reader[0] as string : null;
                     fileLength = found ? reader.GetInt32(1) : 0;
                     contentType = found ? reader[2] as string : null;
-                    content = found ? reader[3] as byte[] : null;
-                    extension = Path.GetExtension(fileName);
+                    content = found && withContent ? reader[3] as byte[] : null;
                     return found;
                 }
             }
