@@ -219,8 +219,7 @@ namespace NORSATIX.Isor.CreditAnalysis.Bll
             isrMimemexAnalysisFolder folder = new isrMimemexAnalysisFolder(db, wf, folderId);
 
             // Hlavicka
-            var existingHeader = AnalysisBll.GetFullAnalysisHeaderByDocumentId(context, documentId);
-            var header = existingHeader;
+            var header = AnalysisBll.GetFullAnalysisHeaderByDocumentId(context, documentId);
             // A new header is added to the context here but is written only by the first
             // SaveChanges below. IdHeader is set only after that save.
             if (header == null)
@@ -1066,7 +1065,7 @@ namespace NORSATIX.Isor.CreditAnalysis.Bll
 
             // The cloning of the header and its sections is done inside context.NewVersion. The
             // type is passed as a decimal code (1, 2 or 3).
-            context.NewVersion((decimal)folderId, (decimal)documentId, (decimal)analysisType, (decimal)userId, userName, ref outKeyValue);
+            context.NewVersion(folderId, documentId, analysisType, userId, userName, ref outKeyValue);
 
             if (needsQN)
             {
