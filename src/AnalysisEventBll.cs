@@ -55,7 +55,7 @@ namespace NORSATIX.Isor.CreditAnalysis.Bll
         }
         #endregion
 
-        #region Updatees for specific CA document
+        #region Updates for specific CA document
 
         public static void UpdateCharacteristicFromCT(Characteristic data, long idDocument, long idPartner,
             AnalysisSimpleInfo simpleInfo)
@@ -1033,7 +1033,7 @@ namespace NORSATIX.Isor.CreditAnalysis.Bll
 
             // This is read before context.NewVersion runs, so the questionnaires are copied from
             // the header that was active when the call started.
-            var oldVersionIdHeader = (from x in context.Headers
+            var oldVersionDocumentId = (from x in context.Headers
                              where x.FolderId == folderId && x.IsActive == true
                              select x.DocumentId).FirstOrDefault();
 
@@ -1074,7 +1074,7 @@ namespace NORSATIX.Isor.CreditAnalysis.Bll
                 {
                     // When no active header was found, GetValueOrDefault gives 0, which is passed
                     // as the source document id.
-                    QuestionnaireBll.NewVersion(qnType, oldVersionIdHeader.GetValueOrDefault(), documentId, userId, userName);                    
+                    QuestionnaireBll.NewVersion(qnType, oldVersionDocumentId.GetValueOrDefault(), documentId, userId, userName);                    
                 }
             }
         }

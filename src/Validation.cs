@@ -29,10 +29,10 @@ namespace NORSATIX.Isor.CreditAnalysis.Bll
         /// </summary>
         public static bool IsEvaluatedAsSimple(long IdDocument)
         {
-            Header sqlObject = AnalysisBll.GetAnalysisHeaderByDocumentId(IdDocument);
-            if (sqlObject != null)
+            Header header = AnalysisBll.GetAnalysisHeaderByDocumentId(IdDocument);
+            if (header != null)
             {
-                return sqlObject.FinalResultCode == SIMPLE || sqlObject.FinalResultCode == NA;
+                return header.FinalResultCode == SIMPLE || header.FinalResultCode == NA;
             }
 
             return false;
@@ -56,10 +56,10 @@ namespace NORSATIX.Isor.CreditAnalysis.Bll
         /// </summary>
         public static bool IsValidRecommendation(long IdDocument)
         {
-            Header sqlObject = AnalysisBll.GetAnalysisHeaderByDocumentId(IdDocument);
-            if (sqlObject != null)
+            Header header = AnalysisBll.GetAnalysisHeaderByDocumentId(IdDocument);
+            if (header != null)
             {
-                return(string.IsNullOrEmpty(sqlObject.Recommendations) == false);
+                return(string.IsNullOrEmpty(header.Recommendations) == false);
             }
 
             return false;
