@@ -544,15 +544,18 @@ namespace NORSATIX.Isor.CreditAnalysis.Bll
                         Templateanswer tmpAns;
 
                         // CABranch_03 receives answer _01 for outsourced production and _02
-                        // otherwise. A new answer is added on each call, whatever answers already
-                        // exist.
+                        // otherwise. Its first answer takes it; one is added only when it has none.
                         if (isOutsource)
                         {
                             tmpAns = question.Templatequestion.Templateanswers.Where(x => x.Code == "CABranch_03_01").FirstOrDefault();
                             if (tmpAns != null)
                             {
-                                var ans = AnswerBll.CreateAnswerFromTemplate(tmpAns);
-                                question.Answers.Add(ans);
+                                var ans = question.Answers.FirstOrDefault();
+                                if (ans == null)
+                                {
+                                    ans = AnswerBll.CreateAnswerFromTemplate(tmpAns);
+                                    question.Answers.Add(ans);
+                                }
                                 AnswerBll.UpdateAnswerFromTemplate2(ref ans, tmpAns);
                             }
                         }
@@ -561,8 +564,12 @@ namespace NORSATIX.Isor.CreditAnalysis.Bll
                             tmpAns = question.Templatequestion.Templateanswers.Where(x => x.Code == "CABranch_03_02").FirstOrDefault();
                             if (tmpAns != null)
                             {
-                                var ans = AnswerBll.CreateAnswerFromTemplate(tmpAns);
-                                question.Answers.Add(ans);
+                                var ans = question.Answers.FirstOrDefault();
+                                if (ans == null)
+                                {
+                                    ans = AnswerBll.CreateAnswerFromTemplate(tmpAns);
+                                    question.Answers.Add(ans);
+                                }
                                 AnswerBll.UpdateAnswerFromTemplate2(ref ans, tmpAns);
                             }
                         }

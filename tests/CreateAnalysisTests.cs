@@ -101,6 +101,10 @@ namespace NORSATIX.Isor.CreditAnalysis.Tests
 
             AnalysisEventBll.CreateAnalysis(folder, document, Db.NewUser("Refresher"), db, db, false, null);
             Assert.Equal("Refresher", AnalysisBll.GetShortTermCashFlowByDocumentId(document).ModifiedBy);
+
+            Db.Exec("UPDATE zadzakvyr SET zakazovavyroba = 'N' WHERE iddocument = @p0", ctDocument);
+            AnalysisEventBll.CreateAnalysis(folder, document, Db.NewUser("Refresher"), db, db, true, null);
+            Assert.Equal(2m, Question(document, "CABranch", "CABranch_03").Answers.Single().Valuation);
         }
     }
 }
